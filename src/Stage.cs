@@ -715,8 +715,8 @@ public class Stage : Agent
 
     void CreateTetromino()
     {
-        // -1 means no preview has been rolled yet, so the first piece is random.
-        if (nowTile == -1) {
+        // ResetScene sets nextTile to -1, so the first piece of a game is random.
+        if (nextTile == -1) {
             nextTile = Random.Range(0, 7);
         }
         else {
