@@ -236,6 +236,7 @@ public class Stage : Agent
             // 원래 포지션으로 복원
             tetrominoNode.transform.position = oldPos;
             tetrominoNode.transform.rotation = oldRot;
+            if (isRotate) rotation = (rotation + 3) % 4;
             
             // 블록이 놓인 경우
             if ((int)moveDir.y == -1 && (int)moveDir.x == 0 && !isRotate) {
@@ -726,8 +727,9 @@ public class Stage : Agent
         // 새로운 테트로미노 생성
         Color32 color = Color.white;
         // Rotation is reset before the tiles are attached, so their local offsets stay
-        // axis-aligned.
+        // axis-aligned. The observed rotation count starts again from 0.
         tetrominoNode.rotation = Quaternion.identity;
+        rotation = 0;
         tetrominoNode.position = new Vector2(offset_x + distance, halfHeight + offset_y);
         switch (nextTile)
         {
