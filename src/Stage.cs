@@ -520,8 +520,8 @@ public class Stage : Agent
         nextTile = -1;
         rotation = 0;
 
-        // Destroy is deferred, so old tiles stay visible and remain in the hierarchy until the end
-        // of the frame.
+        // Destroy is deferred, so old tiles stay in the hierarchy until the end of the frame. The
+        // old piece and rows are detached at once, so that moves and Find see only the new ones.
         foreach (Transform tile in previewNode) {
             Destroy(tile.gameObject);
         }
@@ -530,6 +530,7 @@ public class Stage : Agent
         foreach (Transform tile in tetrominoNode) {
             Destroy(tile.gameObject);
         }
+        tetrominoNode.DetachChildren();
         // 배경 지우기
         foreach (Transform tile in backgroundNode)
         {
@@ -540,6 +541,7 @@ public class Stage : Agent
         {
             Destroy(tile.gameObject);
         }
+        boardNode.DetachChildren();
 
         // 배경 생성
         CreateBackground();
