@@ -66,8 +66,8 @@ public class Stage : Agent
     /// </summary>
     public int distance;
     /// <summary>
-    /// Index of the highest row holding a tile, or -1 for an empty board. Only CheckBoardColumn
-    /// raises it, and EnvController resets it.
+    /// Index of the highest row holding a tile, or -1 for an empty board. CheckBoardColumn and
+    /// incoming garbage raise it, and EnvController resets it.
     /// </summary>
     public int tileHeight = -1;
 
@@ -303,6 +303,7 @@ public class Stage : Agent
             }
             fromNode.DetachChildren();
         }
+        tileHeight += cnt;
         // One random hole column is shared by every garbage row added in this call.
         int emptyCol = Random.Range(0, boardWidth);
         for (int j = 0; j < cnt; j++) {
