@@ -2,6 +2,7 @@
 // call. No trained model and no trainer can be had here, so an agent's Heuristic is its policy.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Sensors;
@@ -102,7 +103,8 @@ namespace Unity.MLAgents
         /// </summary>
         private void End(bool interrupted)
         {
-            Console.WriteLine($"{name}: episode reward {m_Reward}, interrupted {interrupted}");
+            Console.WriteLine(name + ": episode reward " + m_Reward.ToString(CultureInfo.InvariantCulture)
+                + ", interrupted " + interrupted);
             m_Reward = 0f;
             OnEpisodeBegin();
         }
