@@ -55,6 +55,21 @@ public class JobTests
         tile.parent = stage.boardNode.Find(row.ToString());
     }
 
+    /// <summary>
+    /// Puts a tile in rows fromRow..toRow-1 and columns 0..cols-1, except where the piece is.
+    /// </summary>
+    private static void FillAroundPiece(Stage stage, int fromRow, int toRow, int cols)
+    {
+        List<(int row, int col)> piece = PieceCells(stage);
+        for (int row = fromRow; row < toRow; row++)
+        {
+            for (int col = 0; col < cols; col++)
+            {
+                if (!piece.Contains((row, col))) Put(stage, row, col);
+            }
+        }
+    }
+
     [Fact]
     public void StartBuildsBothBoards()
     {
@@ -94,14 +109,7 @@ public class JobTests
     [Fact]
     public void MovesAndTurnsIntoTilesAreRefused()
     {
-        List<(int row, int col)> piece = PieceCells(a);
-        for (int row = 14; row < 20; row++)
-        {
-            for (int col = 0; col < 10; col++)
-            {
-                if (!piece.Contains((row, col))) Put(a, row, col);
-            }
-        }
+        FillAroundPiece(a, 14, 20, 10);
         Vector3 start = Piece(a);
         Act(a, LEFT);
         Act(a, RIGHT);
@@ -236,14 +244,7 @@ public class JobTests
     [Fact]
     public void GravityInTheFrameOfAResetMovesOnlyTheNewPiece()
     {
-        List<(int row, int col)> piece = PieceCells(a);
-        for (int row = 0; row < 18; row++)
-        {
-            for (int col = 0; col < 9; col++)
-            {
-                if (!piece.Contains((row, col))) Put(a, row, col);
-            }
-        }
+        FillAroundPiece(a, 0, 18, 9);
         Host.RunFrames(50);
         a.gameOver = true;
         Host.RunFrames(1);
