@@ -155,7 +155,7 @@ public class Stage : Agent
         ActionSegment<int> act = actionBuffers.DiscreteActions;
         int decision = Mathf.FloorToInt(act[0]);
         Vector3 dir = Vector3.zero;
-        bool iR = false;
+        bool isRotate = false;
         
         switch (decision) {
             case STAY:
@@ -175,13 +175,13 @@ public class Stage : Agent
                 while (MoveTetromino(Vector3.down, false)) {}
                 break;
             case ROTATE:
-                iR = true;
+                isRotate = true;
                 break;
         }
 
-        if (dir != Vector3.zero || iR)
+        if (dir != Vector3.zero || isRotate)
         {
-            MoveTetromino(dir, iR);
+            MoveTetromino(dir, isRotate);
         }
     }
 
@@ -189,19 +189,19 @@ public class Stage : Agent
     {
         // 일정 주기마다 테트로미노를 한 칸 떨어뜨림
         Vector3 dir = Vector3.zero;
-        bool iR = false;
+        bool isRotate = false;
 
         // Gravity runs on frame time, apart from agent decisions. With fallCycle 1.0 the piece
         // drops one row per second.
         if (Time.time > nextFallTime) {
             nextFallTime = Time.time + fallCycle;
             dir.y = -1;
-            iR = false;
+            isRotate = false;
         }
 
-        if (dir != Vector3.zero || iR)
+        if (dir != Vector3.zero || isRotate)
         {
-            MoveTetromino(dir, iR);
+            MoveTetromino(dir, isRotate);
         }
     }
 
