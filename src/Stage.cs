@@ -66,7 +66,7 @@ public class Stage : Agent
     /// </summary>
     public int distance;
     /// <summary>
-    /// Index of the highest row holding a tile, or -1 for an empty board. CheckBoardColumn and
+    /// Index of the highest row holding a tile, or -1 for an empty board. CheckBoardRows and
     /// incoming garbage raise it, and EnvController resets it.
     /// </summary>
     public int tileHeight = -1;
@@ -241,7 +241,7 @@ public class Stage : Agent
             // 블록이 놓인 경우
             if ((int)moveDir.y == -1 && (int)moveDir.x == 0 && !isRotate) {
                 AddToBoard(tetrominoNode);
-                CheckBoardColumn();
+                CheckBoardRows();
                 CreateTetromino();
                 // 새로 생성한 테트로미노가 이동할 수 없으면 게임 오버
                 if (!CanMoveTo(tetrominoNode)) {
@@ -326,22 +326,22 @@ public class Stage : Agent
         MoveTetromino(new Vector3(0, 0, 0), false);
     }
     // 보드 가로 줄이 모두 채워졌는지 확인
-    void CheckBoardColumn()
+    void CheckBoardRows()
     {
         // 삭제할 행을 체크
-        foreach (Transform column in boardNode)
+        foreach (Transform row in boardNode)
         {
             // A row is full when its tile count equals the width. Tile names are unique within a
             // row, so duplicates cannot inflate this count.
-            if (column.childCount == boardWidth)
+            if (row.childCount == boardWidth)
             {
                 // 연결된 자식들을 모두 삭제
-                foreach (Transform child in column)
+                foreach (Transform child in row)
                 {
                     Destroy(child.gameObject);
                 }
                 // 연결 해제
-                column.DetachChildren();
+                row.DetachChildren();
                 isCleared++;
             }
         }
@@ -389,23 +389,23 @@ public class Stage : Agent
         }
 
         int resultCnt = 0;
-        foreach (Transform column in boardNode) {
-            if(column.childCount != 0) {
+        foreach (Transform row in boardNode) {
+            if(row.childCount != 0) {
                 
                  // tileHeight only goes up here. A clear that lowers the stack leaves it at the
                  // old peak until a reset.
-                 if(tileHeight < int.Parse(column.gameObject.name))   
-                    tileHeight = int.Parse(column.gameObject.name);
+                 if(tileHeight < int.Parse(row.gameObject.name))   
+                    tileHeight = int.Parse(row.gameObject.name);
                 
                 if (resultCnt < 4) {
                     // New rows use 0 for empty cells, while the initial rows use -1. This rebuild
                     // skips empty rows, so it covers up to the first four non-empty rows in the
                     // board's child order.
                     List<int> result = new List<int>(new int[10]);
-                    foreach (Transform tiles in column) {
+                    foreach (Transform tile in row) {
                         // The tile name is its column, 0..boardWidth-1, and it indexes this
                         // 10-entry list.
-                        result[int.Parse(tiles.gameObject.name)] = 1;
+                        result[int.Parse(tile.gameObject.name)] = 1;
                     }
                     tileInfo[resultCnt] = result;
                     resultCnt++;
@@ -437,12 +437,12 @@ public class Stage : Agent
                 return false;
             }
 
-            Transform column = boardNode.Find(y.ToString());
+            Transform row = boardNode.Find(y.ToString());
             
             // 타일이 다른 타일과 충돌
-            if (column != null)
+            if (row != null)
             {
-                if (column.Find(x.ToString()) != null) {
+                if (row.Find(x.ToString()) != null) {
                     return false;
                 }
             }
@@ -553,9 +553,9 @@ public class Stage : Agent
             // Rows are named by index from the bottom. The first row made is named boardHeight-1
             // and placed at y = halfHeight, which matches the y conversion in CanMoveTo and
             // AddToBoard.
-            GameObject column = new GameObject((boardHeight - i - 1).ToString());
-            column.transform.position = new Vector3(0.0f, halfHeight - i, 0);
-            column.transform.parent = boardNode;
+            GameObject row = new GameObject((boardHeight - i - 1).ToString());
+            row.transform.position = new Vector3(0.0f, halfHeight - i, 0);
+            row.transform.parent = boardNode;
         }
 
         // 첫 뭉텅이 생성
