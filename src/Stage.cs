@@ -73,7 +73,6 @@ public class Stage : Agent
 
     private int halfWidth;
     private int halfHeight;
-    private Transform tmp;
     private float nextFallTime;
     private float m_currentTime = 0f;
     private const int STAY = 0;
