@@ -152,7 +152,7 @@ public class Stage : Agent
     {
         // Action branch 0 takes values 0..5, matching STAY to ROTATE.
         ActionSegment<int> act = actionBuffers.DiscreteActions;
-        int decision = Mathf.FloorToInt(act[0]);
+        int decision = act[0];
         Vector3 dir = Vector3.zero;
         bool isRotate = false;
         
@@ -322,7 +322,7 @@ public class Stage : Agent
                 }
             }
         }
-        MoveTetromino(new Vector3(0, 0, 0), false);
+        MoveTetromino(Vector3.zero, false);
     }
     // 보드 가로 줄이 모두 채워졌는지 확인
     void CheckBoardRows()

@@ -348,11 +348,6 @@ namespace UnityEngine
         {
             return (int)Math.Round(f, MidpointRounding.ToEven);
         }
-
-        public static int FloorToInt(float f)
-        {
-            return (int)Math.Floor(f);
-        }
     }
 
     public static class Random
