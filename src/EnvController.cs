@@ -64,6 +64,7 @@ public class EnvController : MonoBehaviour
                 Agent_A.AddReward(1.0f);
                 Agent_B.AddReward(-1.0f);
             }
+            m_ResetTimer = 0;
             Agent_A.EndEpisode();
             Agent_B.EndEpisode();
             Agent_A.ResetScene();

@@ -264,6 +264,11 @@ public class JobTests
         Assert.Contains("Player0: episode reward 0, interrupted True", output.ToString());
         Assert.Contains("Player1: episode reward 0, interrupted True", output.ToString());
         Assert.Empty(Cells(a));
+        a.gameOver = true;
+        Host.RunFrames(1);
+        output.GetStringBuilder().Clear();
+        Host.RunFrames(3);
+        Assert.Equal("", output.ToString());
         env.maxEnvironmentSteps = 0;
         output.GetStringBuilder().Clear();
         Host.RunFrames(200);
