@@ -322,7 +322,10 @@ public class Stage : Agent
                 }
             }
         }
-        MoveTetromino(Vector3.zero, false);
+        // A falling piece that the lifted stack now overlaps is lifted with it.
+        if (!MoveTetromino(Vector3.zero, false)) {
+            tetrominoNode.transform.position += new Vector3(0, cnt);
+        }
     }
     // 보드 가로 줄이 모두 채워졌는지 확인
     void CheckBoardRows()

@@ -210,6 +210,17 @@ public class JobTests
     }
 
     [Fact]
+    public void GarbageLiftsTheFallingPieceOutOfTheStack()
+    {
+        int bottom = PieceCells(b).Min(cell => cell.row);
+        FillAroundPiece(b, 0, bottom, 9);
+        b.tileHeight = bottom - 1;
+        a.isCleared = 1;
+        Host.RunFrames(1);
+        Assert.Empty(PieceCells(b).Intersect(Cells(b)));
+    }
+
+    [Fact]
     public void ToppingOutEndsBothEpisodesAndRebuildsTheBoards()
     {
         for (int i = 0; i < 30 && !a.gameOver; i++)
