@@ -66,8 +66,8 @@ public class Stage : Agent
     /// </summary>
     public int distance;
     /// <summary>
-    /// Index of the highest row holding a tile, or -1 for an empty board. CheckBoardRows and
-    /// incoming garbage raise it, and EnvController resets it.
+    /// Index of the highest row holding a tile, or -1 for an empty board. CheckBoardRows sets it
+    /// after each lock, incoming garbage raises it, and EnvController resets it.
     /// </summary>
     public int tileHeight = -1;
 
@@ -391,11 +391,12 @@ public class Stage : Agent
         }
 
         int resultCnt = 0;
+        tileHeight = -1;
         foreach (Transform row in boardNode) {
             if(row.childCount != 0) {
                 
-                 // tileHeight only goes up here. A clear that lowers the stack leaves it at the
-                 // old peak until a reset.
+                 // tileHeight is found again from the rows, so a clear that lowers the stack
+                 // lowers it too.
                  if(tileHeight < int.Parse(row.gameObject.name))   
                     tileHeight = int.Parse(row.gameObject.name);
                 

@@ -180,6 +180,7 @@ public class JobTests
         }
         Put(a, 1, 0);
         Put(a, 2, 0);
+        a.tileHeight = 2;
         Act(a, SPACE);
         Assert.Equal(1, a.isCleared);
         Assert.Equal(piece.Where(cell => cell.row > bottom).Select(cell => (cell.row - bottom - 1, cell.col))
