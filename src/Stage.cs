@@ -401,10 +401,9 @@ public class Stage : Agent
                     tileHeight = int.Parse(row.gameObject.name);
                 
                 if (resultCnt < 4) {
-                    // New rows use 0 for empty cells, while the initial rows use -1. This rebuild
-                    // skips empty rows, so it covers up to the first four non-empty rows in the
-                    // board's child order.
-                    List<int> result = new List<int>(new int[10]);
+                    // Empty cells are -1, as in the initial rows. This rebuild skips empty rows,
+                    // so it covers up to the first four non-empty rows in the board's child order.
+                    List<int> result = Enumerable.Repeat(-1, 10).ToList();
                     foreach (Transform tile in row) {
                         // The tile name is its column, 0..boardWidth-1, and it indexes this
                         // 10-entry list.
@@ -415,6 +414,10 @@ public class Stage : Agent
                 }
                 
             }
+        }
+        // Entries left over from rows that no longer hold tiles show empty again.
+        for (int i = resultCnt; i < 4; i++) {
+            tileInfo[i] = Enumerable.Repeat(-1, 10).ToList();
         }
     }
 
@@ -546,6 +549,10 @@ public class Stage : Agent
             Destroy(tile.gameObject);
         }
         boardNode.DetachChildren();
+        // The board is empty, so every observed row is too.
+        for (int i = 0; i < tileInfo.Count; i++) {
+            tileInfo[i] = Enumerable.Repeat(-1, 10).ToList();
+        }
 
         // 배경 생성
         CreateBackground();

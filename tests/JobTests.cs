@@ -186,7 +186,7 @@ public class JobTests
         Assert.Equal(piece.Where(cell => cell.row > bottom).Select(cell => (cell.row - bottom - 1, cell.col))
             .Append((0, 0)).Append((1, 0)).OrderBy(cell => cell), Cells(a));
         Assert.Equal(1, a.tileHeight);
-        Assert.Equal(new[] { 1, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, a.tileInfo[0]);
+        Assert.Equal(new[] { 1, -1, -1, -1, -1, -1, -1, -1, -1, -1 }, a.tileInfo[0]);
     }
 
     [Fact]
